@@ -629,7 +629,7 @@ namespace DataViewer
                                         // In a dynamically built tree each device adds its hub and
                                         // port node first, so updateDeviceInDockTree can find the
                                         // port to label.
-                                        addDynamicHubPortToDockTree(hubInstance, MyportNum);
+                                        addDynamicHubPortToDockTree(MyHubInstance, MyportNum);
                                     }
                                     // Called with CONNECTED, this appends the device name to the
                                     // matching port label and returns that port node so selecting
