@@ -82,7 +82,8 @@ namespace DataViewer
         }
 
         /// <summary>
-        /// The port's printed label, or "" for a port or hub the layout does not hold.
+        /// The port's printed label, or "" for a port or hub the layout does not hold. The dock tree
+        /// appends device names right after it, so the shipped labels end with a space.
         /// </summary>
         public string GetPortValue(string hub, string port)
         {

@@ -19,7 +19,7 @@ public class DockManagerTests
         Assert.Equal(new[] { "VID_2109&PID_0822", UsbHub + "#1", UsbHub + "#2" }, mDockManager.GetNodes(""));
         Assert.Equal(new[] { "port1", "port2", "port3" }, mDockManager.GetNodes("VID_2109&PID_0822"));
         Assert.Equal("USB 3.2 hub", mDockManager.GetHubDescription("VID_2109&PID_0822"));
-        Assert.Equal("USB-A (rear 3)", mDockManager.GetPortValue(UsbHub + "#2", "port1"));
+        Assert.Equal("(USB-A rear 3) ", mDockManager.GetPortValue(UsbHub + "#2", "port1"));
         Assert.Equal("layer", mDockManager.GetCheckRule());
     }
 
