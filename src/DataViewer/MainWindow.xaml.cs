@@ -845,6 +845,18 @@ namespace DataViewer
 
             updateInfoContent(SYSTEM_HEADER, targetTime);
 
+            // The dock tree goes back to its bare ports, so the loop below labels only the dock
+            // devices of this time, each once. A dynamic tree gets its hub and port nodes back
+            // from the loop.
+            if (mIsDynamicDockTree)
+            {
+                dockTree.Items.Clear();
+            }
+            else if (dockTree.Header.ToString() != DOCK_TREE_DEFAULT_NAME)
+            {
+                LoadAndExpandDockTree(dockTree.Header.ToString());
+            }
+
             foreach (KeyValuePair<string, string> entry in DeviceMapper)
             {
                 string dataKey = entry.Key;
