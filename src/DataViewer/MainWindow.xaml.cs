@@ -795,6 +795,7 @@ namespace DataViewer
                 // The menu item's Tag holds the dock layout file name passed to LoadDockData.
                 string DockFileExtension = menuItem.Tag.ToString();
                 mDockManager.LoadDockData(DockFileExtension);
+                mIsDynamicDockTree = false;
                 LoadAndExpandDockTree(mDockManager.GetDockName);
             }
         }
