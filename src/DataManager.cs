@@ -895,9 +895,9 @@ public class DataManager
                 case HostActivity.ENDSESSION_LOGOFF:
                     return "User log off";
                 case HostActivity.PBT_APMRESUMESUSPEND:
-                    return "Sleep/hibernate";
+                    return "Wake up from sleep/hibernate";
                 case HostActivity.PBT_APMSUSPEND:
-                    return "Wake up freom sleep/hibernate";
+                    return "Sleep/hibernate";
                 default:
                     return statusString;
             }

@@ -225,7 +225,8 @@ public class DataManagerTests
         Assert.Equal("unknown", mDataManager.getMonitorStatus("unknown"));
 
         Assert.Equal("System boot", mDataManager.getHostActivity("0"));
-        Assert.Equal("Sleep/hibernate", mDataManager.getHostActivity("PBT_APMRESUMESUSPEND"));
+        Assert.Equal("Wake up from sleep/hibernate", mDataManager.getHostActivity("PBT_APMRESUMESUSPEND"));
+        Assert.Equal("Sleep/hibernate", mDataManager.getHostActivity("4"));
         Assert.Equal("9", mDataManager.getHostActivity("9"));
 
         Assert.Equal("Power Savings Status", mDataManager.getSettingStatusString("POWER_SAVING_STATUS"));
