@@ -39,8 +39,9 @@ public class DataManager
     // Open the database connection
     public void OpenDatabase(string databasePath)
     {
-        // The connection stays open until CloseDatabase; opening again replaces the field without
-        // closing the earlier connection.
+        // The connection stays open until CloseDatabase; opening again closes the earlier
+        // connection first.
+        CloseDatabase();
         mConnection = new SQLiteConnection("Data Source=" + databasePath + ";Version=3;");
         mConnection.Open();
 
@@ -192,12 +193,12 @@ public class DataManager
         try
         {
             // Check one day before existence in SystemInfo
-            var selectOneDayTimestampinSystemInfoQueryCmd = new SQLiteCommand(selectOneDayTimestampQueryinSystemInfo, mConnection);
+            using var selectOneDayTimestampinSystemInfoQueryCmd = new SQLiteCommand(selectOneDayTimestampQueryinSystemInfo, mConnection);
             selectOneDayTimestampinSystemInfoQueryCmd.Parameters.AddWithValue("@OneDayBeforeTimestamp", oneDayBeforeTimestamp);
             resultSystemTimestamp = selectOneDayTimestampinSystemInfoQueryCmd.ExecuteScalar().ToString();
 
             // Check one day before existence in DeviceInfo
-            var selectOneDayTimestampinDeviceInfoQueryCmd = new SQLiteCommand(selectOneDayTimestampQueryinDeviceInfo, mConnection);
+            using var selectOneDayTimestampinDeviceInfoQueryCmd = new SQLiteCommand(selectOneDayTimestampQueryinDeviceInfo, mConnection);
             selectOneDayTimestampinDeviceInfoQueryCmd.Parameters.AddWithValue("@OneDayBeforeTimestamp", oneDayBeforeTimestamp);
             resultDeviceTimestamp = selectOneDayTimestampinDeviceInfoQueryCmd.ExecuteScalar().ToString();
 
@@ -784,7 +785,7 @@ public class DataManager
                 LIMIT 1";
             try
             {
-                var cmd = new SQLiteCommand(selectQuery, mConnection);
+                using var cmd = new SQLiteCommand(selectQuery, mConnection);
                 cmd.Parameters.AddWithValue("@TargetTime", targetTime);
                 using (var reader = cmd.ExecuteReader())
                 {
