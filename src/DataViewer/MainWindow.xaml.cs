@@ -400,8 +400,8 @@ namespace DataViewer
                     {
                         mSystemInfos.Add(info);
                     }
-                    SystemInfo computerNameField = systemInfo.FirstOrDefault(d => d.Field == COMPUTER_NAME)!;
-                    hostName.Header = computerNameField.Description;
+                    SystemInfo? computerNameField = systemInfo.FirstOrDefault(d => d.Field == COMPUTER_NAME);
+                    hostName.Header = computerNameField?.Description ?? hostName.Header;
                 }
             }
             else if (InfoContentGrid.ItemsSource != null)
@@ -584,7 +584,7 @@ namespace DataViewer
 
                                     TreeViewItem connectedTarget;
                                     if (name == null)
-                                        connectedTarget = new TreeViewItem { Header = device.FirstOrDefault(d => d.Field == DESCRIPTION), Tag = device };
+                                        connectedTarget = new TreeViewItem { Header = device.FirstOrDefault(d => d.Field == DESCRIPTION)?.Description, Tag = device };
                                     else
                                         connectedTarget = new TreeViewItem { Header = name.Description, Tag = device };
 
@@ -1002,9 +1002,9 @@ namespace DataViewer
                     dockId = selectedItem.DockId;
                 }
                 String deviceType = deviceConnection[0];
-                // This needs at least two space-separated words in DeviceConnection; detail
-                // strings built in updateLogDiary supply them for PNP rows.
-                String connection_status = deviceConnection[1];
+                // Detail strings built in updateLogDiary give PNP rows a second word, the status;
+                // an event whose detail is empty has none and gets an empty status.
+                String connection_status = deviceConnection.Length > 1 ? deviceConnection[1] : "";
                 bool isDock = target.Equals(ConnectTarget.DOCK);
 
                 if (isDock || selectedItem.DeviceType.Equals("MelvebexDock"))
@@ -1097,7 +1097,7 @@ namespace DataViewer
                 {
                     foreach (TreeViewItem portNode in hubNode.Items)
                     {
-                        if (portNode.Header.ToString().StartsWith(portNumber)) 
+                        if (portNode.Header.ToString().StartsWith(portNumber + ":"))
                         {
                             string portNodeWithoutDevice = portNumber + ": " + mDockManager.GetPortValue(parsedHubInstance, portNumber);
                             string portNodeWithDevice = portNode.Header.ToString();
@@ -1244,9 +1244,9 @@ namespace DataViewer
                     dockTree.Items.Add(hubNode);
                 }
 
-                // Adds a port node only if no existing label contains the port label, so repeated
-                // devices on one port share a node.
-                if (!hubNode.Items.Cast<TreeViewItem>().Any(item => item.Header.ToString().Contains(portLabel)))
+                // Adds a port node only if no existing label starts with "<port label>:", so
+                // repeated devices on one port share a node.
+                if (!hubNode.Items.Cast<TreeViewItem>().Any(item => item.Header.ToString().StartsWith(portLabel + ":")))
                 {
                     hubNode.Items.Add(new TreeViewItem { Header = portLabel + ": " });
                 }
@@ -1386,6 +1386,8 @@ namespace DataViewer
 
         private void MainWindow_Closed(object? sender, EventArgs e)
         {
+            // Stop live mode's polling thread, which would otherwise keep the process running.
+            mCancellationTokenSource.Cancel();
             // Flush the trace listener and close it
             Trace.Flush();
             // Flush first so buffered trace lines reach the file before it closes.
