@@ -15,7 +15,7 @@ public class DataManager
 {
     private SQLiteConnection mConnection;
     private static DataManager mInstance;
-    private int YOUR_MINIMUM_SUPPORTED_VERSION = 5;
+    private int MINIMUM_SUPPORTED_VERSION = 5;
 
     private DataManager()
     {
@@ -60,7 +60,7 @@ public class DataManager
 
             // Versions below 5 get a warning; only version 2 or lower also stops loading. Versions
             // 3 and 4 continue after the warning.
-            if (user_version < YOUR_MINIMUM_SUPPORTED_VERSION)
+            if (user_version < MINIMUM_SUPPORTED_VERSION)
             {
                 // Warn that the database version is too low
                 MessageBox.Show("Database version is " + user_version + ",which is too low that monitor info might be wrong.\nPlease upgrade your DockWorks to 1.4.1 above.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -99,21 +99,21 @@ public class DataManager
     /// </summary>
     public string GetLatestDeviceTimestamp()
     {
-        string latestDockingTimestamp = "SELECT MAX(timestamp) FROM DeviceInfo";
-        var resultLatesTimestamp = "";
+        string latestDeviceTimestampQuery = "SELECT MAX(timestamp) FROM DeviceInfo";
+        var resultLatestTimestamp = "";
         try
         {
-            using (var cmd = new SQLiteCommand(latestDockingTimestamp, mConnection))
+            using (var cmd = new SQLiteCommand(latestDeviceTimestampQuery, mConnection))
             {
                 var rawValue = cmd.ExecuteScalar();
                 var timestamp = rawValue?.ToString();
                 if (string.IsNullOrEmpty(timestamp))
                 {
-                    resultLatesTimestamp = "";
+                    resultLatestTimestamp = "";
                 }
                 else
                 {
-                    resultLatesTimestamp = timestamp;
+                    resultLatestTimestamp = timestamp;
                 }
             }
         }
@@ -122,7 +122,7 @@ public class DataManager
             Console.WriteLine("An error occurred: " + ex.Message);
             MessageBox.Show("An error occurred:\n" + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
-        return resultLatesTimestamp;
+        return resultLatestTimestamp;
     }
 
     /// <summary>
@@ -204,11 +204,11 @@ public class DataManager
 
             // Both results must be full 14-digit timestamps; an empty result from a table with no
             // qualifying row throws FormatException here and is caught below.
-            DateTime TSResult = DateTime.ParseExact(resultSystemTimestamp, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-            DateTime TDResult = DateTime.ParseExact(resultDeviceTimestamp, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            DateTime systemDateTime = DateTime.ParseExact(resultSystemTimestamp, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            DateTime deviceDateTime = DateTime.ParseExact(resultDeviceTimestamp, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
         
             // On a tie the SystemInfo value is taken; either choice gives the same start time.
-            if (DateTime.Compare(TSResult, TDResult) <= 0)
+            if (DateTime.Compare(systemDateTime, deviceDateTime) <= 0)
             {
                 resultList.Add(resultSystemTimestamp);
             }
@@ -281,10 +281,10 @@ public class DataManager
         string latestPowerTimestamp = "";
         if(string.IsNullOrEmpty(targetTime))
         {
-            string latestSysTimestampQuery = "SELECT MAX(timestamp) FROM PowerInfo";
+            string latestPowerTimestampQuery = "SELECT MAX(timestamp) FROM PowerInfo";
             try
             {
-                using (var selectLatestPowerCmd = new SQLiteCommand(latestSysTimestampQuery, mConnection))
+                using (var selectLatestPowerCmd = new SQLiteCommand(latestPowerTimestampQuery, mConnection))
                 {
                     latestPowerTimestamp = selectLatestPowerCmd.ExecuteScalar().ToString();
                 } 
