@@ -478,7 +478,7 @@ namespace DataViewer
                                 if (edidKey == null) edidKey = "";
                                 // Monitor detail is fetched once while the tree is built. The
                                 // Selected handler shows this snapshot and does not query again.
-                                List<DeviceInfo> monitor0 = mDataManager.GetSpecifiedMonitorInfo(exactTimestamp, edidKey);
+                                List<DeviceInfo> monitorDetail = mDataManager.GetSpecifiedMonitorInfo(exactTimestamp, edidKey);
 
                                 monitor.Selected += (sender, e) =>
                                 {
@@ -486,7 +486,7 @@ namespace DataViewer
                                     // GetSpecifiedMonitorInfo are appended in its place.
                                     List<DeviceInfo> showList = device.Where(d => d.Field != EDID).ToList();    // remove edid info
 
-                                    InfoContentGrid.ItemsSource = showList.Concat(monitor0);
+                                    InfoContentGrid.ItemsSource = showList.Concat(monitorDetail);
                                 };
 
                                 item.Items.Add(monitor);
@@ -572,10 +572,10 @@ namespace DataViewer
 
                                 DeviceInfo name = device.FirstOrDefault(d => d.Field == NAME)!;
 
-                                string? device_target = device.FirstOrDefault(d => d.Field == CONNECTED_TARGET)?.Description;
+                                string? deviceTarget = device.FirstOrDefault(d => d.Field == CONNECTED_TARGET)?.Description;
                                 // Only HOST and DOCK targets are placed in a tree. Devices with
                                 // any other target, such as OTHERS, are dropped from the view.
-                                if (device_target.ToString().Equals(ConnectTarget.HOST))
+                                if (deviceTarget.ToString().Equals(ConnectTarget.HOST))
                                 {
                                     if (item.Visibility != Visibility.Visible)
                                     {
@@ -595,16 +595,16 @@ namespace DataViewer
 
                                     item.Items.Add(connectedTarget);
                                 }
-                                else if (device_target.ToString().Equals(ConnectTarget.DOCK))
+                                else if (deviceTarget.ToString().Equals(ConnectTarget.DOCK))
                                 {
                                     string? hubInstance = device.FirstOrDefault(d => d.Field == HUB_DISTINCT_ID)?.Description;
                                     string? portNum = device.FirstOrDefault(d => d.Field == PORT_NUMBER)?.Description;
-                                    string? locationPort = device.FirstOrDefault(d => d.Field == PHYSICAL_DEV_LOC)?.Description;
-                                    string? usbLoc = device.FirstOrDefault(d => d.Field == LOCATION_PORT)?.Description;
+                                    string? physicalDevLoc = device.FirstOrDefault(d => d.Field == PHYSICAL_DEV_LOC)?.Description;
+                                    string? locationPort = device.FirstOrDefault(d => d.Field == LOCATION_PORT)?.Description;
                                     string? deviceName = device.FirstOrDefault(d => d.Field == NAME)?.Description;
 
-                                    string? hubID = device.FirstOrDefault(d => d.Field == DOCK_ID)?.Description;
-                                    string? con_status = device.FirstOrDefault(d => d.Field == CONNECTION)?.Description;
+                                    string? dockId = device.FirstOrDefault(d => d.Field == DOCK_ID)?.Description;
+                                    string? connectionStatus = device.FirstOrDefault(d => d.Field == CONNECTION)?.Description;
 
                                     Console.WriteLine("update device to dock tree: " + deviceName);
                                     Trace.WriteLine($"update device to dock tree: {deviceName}");
@@ -612,9 +612,9 @@ namespace DataViewer
 
                                     if ((dockTree.Header.ToString() == DOCK_TREE_DEFAULT_NAME))
                                     {
-                                        if (updateDockTree(hubID, con_status, false) == false)
+                                        if (updateDockTree(dockId, connectionStatus, false) == false)
                                         {
-                                            addDynamicDockTree(hubID, hubInstance, portNum, con_status, false);
+                                            addDynamicDockTree(dockId, hubInstance, portNum, connectionStatus, false);
                                             mIsDynamicDockTree = true;
                                         }
                                     }
@@ -622,19 +622,19 @@ namespace DataViewer
 
                                     if (mIsDynamicDockTree == true)
                                     {
-                                        Console.WriteLine("regen the tree now: " + hubID);
+                                        Console.WriteLine("regen the tree now: " + dockId);
                                         Trace.WriteLine($"regen the tree now: {deviceName}");
-                                        String MyHubInstance = parseHubInstance(hubInstance);
-                                        string MyportNum = "port" + portNum;
+                                        String parsedHubInstance = parseHubInstance(hubInstance);
+                                        string portLabel = "port" + portNum;
                                         // In a dynamically built tree each device adds its hub and
                                         // port node first, so updateDeviceInDockTree can find the
                                         // port to label.
-                                        addDynamicHubPortToDockTree(MyHubInstance, MyportNum);
+                                        addDynamicHubPortToDockTree(parsedHubInstance, portLabel);
                                     }
                                     // Called with CONNECTED, this appends the device name to the
                                     // matching port label and returns that port node so selecting
                                     // it shows the device rows.
-                                    TreeViewItem? deviceItem = updateDeviceInDockTree(hubInstance, portNum, deviceName, "CONNECTED", usbLoc, locationPort);
+                                    TreeViewItem? deviceItem = updateDeviceInDockTree(hubInstance, portNum, deviceName, "CONNECTED", locationPort, physicalDevLoc);
 
                                     if (deviceItem != null)
                                     {
@@ -666,10 +666,10 @@ namespace DataViewer
                 // Record rows are read by position: index 12 holds the event type and index 3 the
                 // device type. Any change to the column order returned by GetRecordListByTime must
                 // be mirrored in every index used in this method.
-                String toDockTime = devices[12].Description;
+                String eventType = devices[12].Description;
                 String deviceType = devices[3].Description;
 
-                if (toDockTime.Equals(DEVICE_PNP_EVENT))
+                if (eventType.Equals(DEVICE_PNP_EVENT))
                 {
                     if (string.IsNullOrEmpty(deviceType))
                     {
@@ -685,12 +685,12 @@ namespace DataViewer
                         detail = deviceType + " " + devices[1].Description;
                     }
                 }
-                else if (toDockTime.Equals(MONITOR_STATUS_EVENT))
+                else if (eventType.Equals(MONITOR_STATUS_EVENT))
                 {
                     deviceType = "N/A";
                     detail = "State of Display: " + mDataManager.getMonitorStatus(devices[13].Description);
                 }
-                else if (toDockTime.Equals(POWER_TYPE_EVENT))
+                else if (eventType.Equals(POWER_TYPE_EVENT))
                 {
                     deviceType = "N/A";
                     String powerEvent = devices[9].Description;
@@ -707,7 +707,7 @@ namespace DataViewer
                         detail = "Power Saving:  " + devices[13].Description;
                     }
                 }
-                else if (toDockTime.Equals(SYSTEM_INFO_EVENT))
+                else if (eventType.Equals(SYSTEM_INFO_EVENT))
                 {
                     deviceType = "N/A";
                     detail = "Host " + mDataManager.getHostActivity(devices[9].Description);
@@ -793,8 +793,8 @@ namespace DataViewer
             if (sender is System.Windows.Controls.MenuItem menuItem)
             {
                 // The menu item's Tag holds the dock layout file name passed to LoadDockData.
-                string DockFileExtension = menuItem.Tag.ToString();
-                mDockManager.LoadDockData(DockFileExtension);
+                string dockFileName = menuItem.Tag.ToString();
+                mDockManager.LoadDockData(dockFileName);
                 mIsDynamicDockTree = false;
                 LoadAndExpandDockTree(mDockManager.GetDockName);
             }
@@ -817,8 +817,8 @@ namespace DataViewer
 
                 foreach (string portNumber in DockManager.Instance.GetNodes(hubInstance))
                 {
-                    var hw_port = DockManager.Instance.GetPortValue(hubInstance, portNumber);
-                    var portNode = new TreeViewItem { Header = $"{portNumber}: {hw_port}" };
+                    var portValue = DockManager.Instance.GetPortValue(hubInstance, portNumber);
+                    var portNode = new TreeViewItem { Header = $"{portNumber}: {portValue}" };
                     hubNode.Items.Add(portNode);
                 }
 
@@ -916,7 +916,7 @@ namespace DataViewer
                 liveDotColor.Color = Colors.Red;
                 StartDatetimeInput.IsEnabled = false;
                 EndDatetimeInput.IsEnabled = false;
-                refrechIcon.IsEnabled = false;
+                refreshIcon.IsEnabled = false;
 
                 var cancellationToken = mCancellationTokenSource.Token;
                 Thread periodicFunctionThread = new Thread(() =>
@@ -971,7 +971,7 @@ namespace DataViewer
                 liveDotColor.Color = Colors.Gray;
                 StartDatetimeInput.IsEnabled = true;
                 EndDatetimeInput.IsEnabled = true;
-                refrechIcon.IsEnabled = true;
+                refreshIcon.IsEnabled = true;
             }
         }
 
@@ -1004,7 +1004,7 @@ namespace DataViewer
                 String deviceType = deviceConnection[0];
                 // Detail strings built in updateLogDiary give PNP rows a second word, the status;
                 // an event whose detail is empty has none and gets an empty status.
-                String connection_status = deviceConnection.Length > 1 ? deviceConnection[1] : "";
+                String connectionStatus = deviceConnection.Length > 1 ? deviceConnection[1] : "";
                 bool isDock = target.Equals(ConnectTarget.DOCK);
 
                 if (isDock || selectedItem.DeviceType.Equals("MelvebexDock"))
@@ -1015,9 +1015,9 @@ namespace DataViewer
 
                     mIsDynamicDockTree = false;
 
-                    if (updateDockTree(dockId, connection_status, removeDock) == false)
+                    if (updateDockTree(dockId, connectionStatus, removeDock) == false)
                     {
-                        addDynamicDockTree(dockId, selectedItem.HubInstance, selectedItem.PortNumber, connection_status, removeDock);
+                        addDynamicDockTree(dockId, selectedItem.HubInstance, selectedItem.PortNumber, connectionStatus, removeDock);
                         mIsDynamicDockTree = true;
                     }
                 }
@@ -1045,20 +1045,20 @@ namespace DataViewer
                     }
                     else if (deviceType.Equals(DeviceTypes.NETWORK_ADAPTER, StringComparison.OrdinalIgnoreCase))
                     {
-                        updatedDevices = mDataManager.GetSpecifiedEthernetInfoByConnection(mSelectedPNPTime, selectedItem.HubInstance, selectedItem.PortNumber, connection_status);
+                        updatedDevices = mDataManager.GetSpecifiedEthernetInfoByConnection(mSelectedPNPTime, selectedItem.HubInstance, selectedItem.PortNumber, connectionStatus);
                         InfoContentGrid.ItemsSource = updatedDevices;
                     }
                     else
                     {
                         updatedDevices = mDataManager.GetSpecifiedTypeDeviceInfoByPortNumber(
                             mSelectedPNPTime, selectedItem.HubInstance, selectedItem.PortNumber,
-                                            deviceType, selectedItem.Name, selectedItem.Desc, connection_status);
+                                            deviceType, selectedItem.Name, selectedItem.Desc, connectionStatus);
                         InfoContentGrid.ItemsSource = updatedDevices;
                         // A device leaving a dock port has its name taken off that port's label;
                         // connects are labelled during the refresh.
-                        if (target.Equals(ConnectTarget.DOCK) && connection_status == ConnectionStatus.DISCONNECTED.ToString())
+                        if (target.Equals(ConnectTarget.DOCK) && connectionStatus == ConnectionStatus.DISCONNECTED.ToString())
                         {
-                            updateDeviceInDockTree(selectedItem.HubInstance, selectedItem.PortNumber, selectedItem.Name, connection_status, selectedItem.LocationPort, selectedItem.PhysicalDevLocation);
+                            updateDeviceInDockTree(selectedItem.HubInstance, selectedItem.PortNumber, selectedItem.Name, connectionStatus, selectedItem.LocationPort, selectedItem.PhysicalDevLocation);
                         }
                     }
                 }
@@ -1072,7 +1072,7 @@ namespace DataViewer
             // The check rule chooses how a parsed hub ID is mapped: "port" uses the hardware port
             // only, "layer" also uses the physical location. Any other value uses the VID/PID
             // match as-is.
-            string hubInstance = DockManager.Instance.GetCheckRule();
+            string checkRule = DockManager.Instance.GetCheckRule();
             String parsedHubInstance = parseHubInstance(selectedHub);
             string portNumber = "port" + selectedPort;
 
@@ -1080,11 +1080,11 @@ namespace DataViewer
             {
                 return null;
             }
-            if (hubInstance == "port")
+            if (checkRule == "port")
             {
                 parsedHubInstance = mDockManager.GetHubByMappingTable(parsedHubInstance, hwPort, null);
             }
-            else if (hubInstance == "layer")
+            else if (checkRule == "layer")
             {
                 parsedHubInstance = mDockManager.GetHubByMappingTable(parsedHubInstance, hwPort, physicalDevLoc);
             }
@@ -1159,10 +1159,10 @@ namespace DataViewer
             }
             else
             {
-                String dockFileExtension = mapDockNameToDockFile(dockID);
+                String dockFileName = mapDockNameToDockFile(dockID);
                 // When the layout cannot be loaded, the header shows the mapped file name and
                 // false is returned, so the caller builds a dynamic tree instead.
-                Boolean result = mDockManager.LoadDockData(dockFileExtension);
+                Boolean result = mDockManager.LoadDockData(dockFileName);
 
 
                 // A dock-level event that is not a removal still empties the tree before the
@@ -1174,11 +1174,11 @@ namespace DataViewer
 
                 if (result == true)
                 {
-                    LoadAndExpandDockTree(dockFileExtension);
+                    LoadAndExpandDockTree(dockFileName);
                 }
                 else
                 {
-                    dockTree.Header = dockFileExtension;
+                    dockTree.Header = dockFileName;
                     return false;
                 }
             }
