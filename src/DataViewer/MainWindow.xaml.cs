@@ -136,7 +136,6 @@ namespace DataViewer
         public ObservableCollection<SystemInfo> mSystemInfos { get; set; }
         public Dictionary<String, object> mInfoMap { get; set; }
 
-        bool mHasReadData;
         private bool mIsUpdating;
         private bool mIsLive;
         private bool mIsDynamicDockTree;
@@ -436,7 +435,7 @@ namespace DataViewer
                                 string? name = device.FirstOrDefault(d => d.Field == NAME)?.Description;
                                 // The key joins distinct ID and name, so two entries sharing an ID
                                 // but reporting different names are tracked as separate devices.
-                                string checkID = distinctID.ToString() + name.ToString();
+                                string checkID = distinctID + name;
                                 // Events are walked in list order. The first CONNECTED event for a
                                 // key stores that snapshot, and a later DISCONNECTED event drops
                                 // it, so a reconnect after that stores a new one. Other statuses,
@@ -546,7 +545,7 @@ namespace DataViewer
                                 string? distinctID = device.FirstOrDefault(d => d.Field == DISTINCT_ID)?.Description;
                                 string? name = device.FirstOrDefault(d => d.Field == NAME)?.Description;
                                 // Same keying as the monitor case: distinct ID followed by name.
-                                string checkID = distinctID.ToString() + name.ToString();
+                                string checkID = distinctID + name;
                                 // Only the first CONNECTED snapshot per key is kept. A
                                 // DISCONNECTED event removes it, and any other status leaves it
                                 // unchanged.
@@ -575,7 +574,7 @@ namespace DataViewer
                                 string? deviceTarget = device.FirstOrDefault(d => d.Field == CONNECTED_TARGET)?.Description;
                                 // Only HOST and DOCK targets are placed in a tree. Devices with
                                 // any other target, such as OTHERS, are dropped from the view.
-                                if (deviceTarget.ToString().Equals(ConnectTarget.HOST))
+                                if (deviceTarget.Equals(ConnectTarget.HOST))
                                 {
                                     if (item.Visibility != Visibility.Visible)
                                     {
@@ -595,7 +594,7 @@ namespace DataViewer
 
                                     item.Items.Add(connectedTarget);
                                 }
-                                else if (deviceTarget.ToString().Equals(ConnectTarget.DOCK))
+                                else if (deviceTarget.Equals(ConnectTarget.DOCK))
                                 {
                                     string? hubInstance = device.FirstOrDefault(d => d.Field == HUB_DISTINCT_ID)?.Description;
                                     string? portNum = device.FirstOrDefault(d => d.Field == PORT_NUMBER)?.Description;
@@ -634,7 +633,7 @@ namespace DataViewer
                                     // Called with CONNECTED, this appends the device name to the
                                     // matching port label and returns that port node so selecting
                                     // it shows the device rows.
-                                    TreeViewItem? deviceItem = updateDeviceInDockTree(hubInstance, portNum, deviceName, "CONNECTED", locationPort, physicalDevLoc);
+                                    TreeViewItem? deviceItem = updateDeviceInDockTree(hubInstance, portNum, deviceName, ConnectionStatus.CONNECTED.ToString(), locationPort, physicalDevLoc);
 
                                     if (deviceItem != null)
                                     {
@@ -1212,7 +1211,7 @@ namespace DataViewer
 
             // Outside a dock removal this method only sets the header. Hub and port nodes come
             // from addDynamicHubPortToDockTree.
-            if (connectionStatus == "DISCONNECTED" && removeDock == true)
+            if (connectionStatus == ConnectionStatus.DISCONNECTED.ToString() && removeDock == true)
             {
                 TreeViewItem? hubNode = dockTree.Items.Cast<TreeViewItem>().FirstOrDefault(item => item.Header.ToString() == hubDisplayName);
                 if (hubNode != null)
@@ -1297,7 +1296,6 @@ namespace DataViewer
             Nullable<bool> result = saveFileDialog.ShowDialog();
 
             // Process save file dialog box results
-            string defaultName = System.DateTime.Now.ToString("yyyyMMddHHmmss") + "_report.txt";
             if (result == true)
             {
                 using (StreamWriter writer = new StreamWriter(saveFileDialog.FileName))
@@ -1341,7 +1339,6 @@ namespace DataViewer
                 }
                 else
                 {
-                    string? deviceType = ((TreeViewItem)item.Parent).Header.ToString();
                     List<DeviceInfo>? deviceInfos = item.Tag as List<DeviceInfo>;
                     if (deviceInfos != null)
                     {
